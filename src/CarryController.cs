@@ -186,7 +186,7 @@ public class CarryController : MonoBehaviour
         float multiplier = 1f;
         if (item != null)
         {
-            multiplier = item.Weight == CarryWeight.Light ? lightMultiplier : heavyMultiplier;
+            multiplier = item.Weight == CarryableItem.WeightClass.Light ? lightMultiplier : heavyMultiplier;
         }
         player.SetSpeedMultiplier(multiplier);
     }

@@ -13,6 +13,9 @@ using UnityEngine.SceneManagement;
 /// </summary>
 public class GameOverManager : MonoBehaviour
 {
+    /// <summary>Причина проигрыша: страх дошёл до 100% или ночник погас надолго.</summary>
+    public enum GameOverReason { Fear, LightsOut }
+
     [Header("Ссылки (если пусто - найдутся сами)")]
     [SerializeField] private FearController fear;
     [SerializeField] private PlayerNightLight nightLight;
