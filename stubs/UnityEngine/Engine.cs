@@ -142,14 +142,19 @@ namespace UnityEngine
                 {
                     if (f.IsInitOnly || f.IsNotSerialized) continue;
                     if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
-                    if (f.GetValue(target) != null) continue;
                     Type ft = f.FieldType;
+                    object current = f.GetValue(target);
+                    if (current != null)
+                    {
+                        if (IsSerializableClass(ft)) ApplySerializationDefaults(current);
+                        continue;
+                    }
                     object value = null;
                     if (ft == typeof(string)) value = "";
                     else if (ft.IsArray) value = Array.CreateInstance(ft.GetElementType(), 0);
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(ft);
                     else if (typeof(UnityEventBase).IsAssignableFrom(ft)) value = Activator.CreateInstance(ft);
-                    else if (ft.IsClass && !typeof(Object).IsAssignableFrom(ft) && ft.IsSerializable && ft.GetConstructor(Type.EmptyTypes) != null)
+                    else if (IsSerializableClass(ft))
                     {
                         value = Activator.CreateInstance(ft);
                         ApplySerializationDefaults(value);
@@ -158,6 +163,10 @@ namespace UnityEngine
                 }
             }
         }
+
+        private static bool IsSerializableClass(Type t) =>
+            t.IsClass && t != typeof(string) && !t.IsArray && !typeof(Object).IsAssignableFrom(t) && !typeof(UnityEventBase).IsAssignableFrom(t)
+            && t.IsSerializable && t.GetConstructor(Type.EmptyTypes) != null;
 
         /// <summary>Runs the scene builder with the messages held back, then Awake and OnEnable in creation order.</summary>
         internal static void Build(Action builder)
