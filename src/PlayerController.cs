@@ -206,6 +206,7 @@ public class PlayerController : MonoBehaviour
             jumpHeld = GameInput.JumpHeld;
             sprintHeld = GameInput.Sprint;
             aimHeld = GameInput.Aim || alwaysLookAtMouse;
+            if (GameInput.JumpPressed) jumpBufferTimer = jumpBufferTime;
         }
         else
         {
@@ -367,12 +368,23 @@ public class PlayerController : MonoBehaviour
 
         jumpBufferTimer -= dt;
 
+        // Нажатие из буфера, пока не вышло время койота: отрыв со скоростью v = sqrt(2gh).
+        if (jumpBufferTimer > 0f && coyoteTimer > 0f)
+        {
+            verticalVel = Mathf.Sqrt(Mathf.Max(0f, -2f * Physics.gravity.y * gravityScale * jumpHeight));
+            jumpBufferTimer = 0f;
+            coyoteTimer = 0f;
+            grounded = false;
+            SetTrigger(JumpHash);
+            onJump?.Invoke();
+        }
+
         if (!grounded)
         {
             float g = Physics.gravity.y * gravityScale;
-            // The heavier multiplier applies only on the way down; lowJumpMultiplier is never read
-            // here.
-            float mult = verticalVel < 0f ? fallMultiplier : 1f;
+            // The heavier multiplier applies on the way down; on the way up with Space let go,
+            // lowJumpMultiplier makes the jump lower.
+            float mult = verticalVel < 0f ? fallMultiplier : (jumpHeld ? 1f : lowJumpMultiplier);
             // Speed is capped at −maxFallSpeed, e.g. −35 m/s.
             verticalVel = Mathf.Max(verticalVel + g * mult * dt, -maxFallSpeed);
             airVerticalVel = verticalVel;

@@ -35,6 +35,7 @@ namespace UnityEngine
             timedDestroy.Clear();
             coroutines.Clear();
             Time.Reset();
+            Shader.ResetState();
             Random.ResetSeed();
             GUI.labels.Clear();
             Cursor.lockState = CursorLockMode.None;
