@@ -412,19 +412,23 @@ namespace UnityEngine.UI
         /// (its colour's alpha times the CanvasGroup alphas at and above it) is above 0, in drawing
         /// order: canvas sortingOrder, then hierarchy order (parents before children, earlier siblings
         /// first). With rich text on, tags are removed and text inside a colour tag with alpha 00 is
-        /// left out; texts that are then empty are skipped.
+        /// left out; texts that are then empty are skipped, and so are texts under an opaque full-screen image.
         /// </summary>
         public static List<string> VisibleTexts()
         {
             var result = new List<string>();
             foreach (Graphic g in DrawOrder())
             {
+                // An opaque image over the whole screen hides everything drawn before it.
+                if (g is Image && EffectiveAlpha(g) >= 0.99f && g.rectTransform != null && CoversScreen(g.rectTransform.GetScreenRect())) result.Clear();
                 if (!(g is Text text) || EffectiveAlpha(g) <= 0f) continue;
                 string shown = text.supportRichText ? StripRichText(text.text) : text.text;
                 if (shown.Trim().Length > 0) result.Add(shown);
             }
             return result;
         }
+
+        private static bool CoversScreen(Rect r) => r.x <= 0f && r.y <= 0f && r.x + r.width >= Screen.width && r.y + r.height >= Screen.height;
 
         /// <summary>The top-most raycast target whose screen rectangle holds the point, or null.</summary>
         public static Graphic RaycastTop(Vector2 screenPoint)
