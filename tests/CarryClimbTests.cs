@@ -110,7 +110,7 @@ public class CarryClimbTests
         Object.Destroy(board.gameObject);
         play.Do("press Q");
 
-        // Toward the floor's far edge at z = 6: first the back corners hang over it, then the whole box.
+        // Toward the floor's far edge at z = 6: first the far corners hang over it, then the whole box does.
         play.Do("hold W 2.6", "press G");
         Assert.InRange(Play.PlayerPosition.z, 5.0f, 5.3f);
         Assert.Contains("Нельзя поставить: нет опоры", play.Screen());
