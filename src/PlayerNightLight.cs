@@ -270,7 +270,7 @@ public class PlayerNightLight : MonoBehaviour
                 flickerStepTimer = Random.Range(minFlickerStep, maxFlickerStep);
                 // flickerLow means the next step goes dark or dim; each step alternates between
                 // that and full brightness.
-                if (flickerLow)
+                if (!flickerLow)
                 {
                     flickerMultiplier = 1f;
                 }
