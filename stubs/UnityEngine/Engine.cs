@@ -260,11 +260,13 @@ namespace UnityEngine
                 {
                     Time.fixedAccumulator -= Time.fixedDeltaTime;
                     Time.inFixedStep = true;
+                    Physics.ShowInterpolated(1f);
                     Each(Live<MonoBehaviour>(), "FixedUpdate");
                     Physics.Simulate(Time.fixedDeltaTime);
                     ResumeCoroutines(y => y is WaitForFixedUpdate);
                     Time.inFixedStep = false;
                 }
+                Physics.ShowInterpolated(Time.fixedAccumulator / Time.fixedDeltaTime);
                 InputSystem.InputSystem.Update();
                 RunStarts();
                 Each(Live<MonoBehaviour>(), "Update");

@@ -1,7 +1,8 @@
 // A stand-in for the Unity engine's physics, written for this project. Plain: every collider counts
 // as its world axis-aligned bounds; queries test against those bounds; a body falls, moves by its
 // velocity and is pushed out of other solid colliders; OnTriggerEnter is sent when a body's collider
-// starts to overlap a trigger. Only what the game's scripts reach.
+// starts to overlap a trigger; an interpolated body shows, each frame, a blend of its last two physics
+// poses. Only what the game's scripts reach.
 using System;
 using System.Collections.Generic;
 
@@ -127,7 +128,46 @@ namespace UnityEngine
         public CollisionDetectionMode collisionDetectionMode { get; set; }
 
         public void MovePosition(Vector3 target) { position = target; }
-        public void MoveRotation(Quaternion target) { rotation = target; }
+        /// <summary>From FixedUpdate, as scripts call it: an interpolated body turns smoothly, it is not a teleport.</summary>
+        public void MoveRotation(Quaternion target) { rotation = target; placedRot = target; }
+
+        // Interpolate: the poses after the last two physics steps (from, to) and the pose the engine
+        // last gave the transform (placed). A transform found elsewhere was moved by a script (or
+        // rb.position / rb.rotation set): that teleports the body, both poses become the new one.
+        private Vector3 fromPos, toPos, placedPos;
+        private Quaternion fromRot, toRot, placedRot;
+        private bool posed;
+
+        private void TakeScriptMoves()
+        {
+            if (!posed || transform.position != placedPos) fromPos = toPos = placedPos = transform.position;
+            if (!posed || !transform.rotation.Equals(placedRot)) fromRot = toRot = placedRot = transform.rotation;
+            posed = true;
+        }
+
+        /// <summary>Before a physics step: the last physics pose becomes the one before.</summary>
+        internal void StepStarts()
+        {
+            TakeScriptMoves();
+            fromPos = toPos;
+            fromRot = toRot;
+        }
+
+        /// <summary>After a physics step: the pose it reached is the last physics pose.</summary>
+        internal void StepEnds()
+        {
+            toPos = placedPos = transform.position;
+            toRot = placedRot = transform.rotation;
+        }
+
+        /// <summary>Shows the pose t (0..1) of the way from the last physics pose but one to the last.</summary>
+        internal void Show(float t)
+        {
+            TakeScriptMoves();
+            placedPos = t >= 1f ? toPos : fromPos + (toPos - fromPos) * t;
+            placedRot = t >= 1f ? toRot : Quaternion.Slerp(fromRot, toRot, t);
+            transform.SetPositionAndRotation(placedPos, placedRot);
+        }
     }
 
     public static class Physics
@@ -331,6 +371,16 @@ namespace UnityEngine
 
         // ------------------------------------------------------------------ the step
 
+        /// <summary>
+        /// Interpolated bodies, active: before each fixed step (t 1) they go back to their last
+        /// physics pose; after the steps of a frame they show t of the way between their last two.
+        /// </summary>
+        internal static void ShowInterpolated(float t)
+        {
+            foreach (Rigidbody body in Object.FindObjectsByType<Rigidbody>(FindObjectsSortMode.None))
+                if (body.interpolation == RigidbodyInterpolation.Interpolate) body.Show(Mathf.Clamp01(t));
+        }
+
         /// <summary>One physics step: move the bodies, push them out of solid colliders, then send trigger enters.</summary>
         public static void Simulate(float step)
         {
@@ -342,11 +392,14 @@ namespace UnityEngine
             foreach (Rigidbody body in bodies)
             {
                 if (body == null || body.isKinematic || !body.gameObject.activeInHierarchy) continue;
+                bool lerp = body.interpolation == RigidbodyInterpolation.Interpolate;
+                if (lerp) body.StepStarts();
                 Vector3 v = body.linearVelocity;
                 if (body.useGravity) v += gravityValue * step;
                 body.linearVelocity = v;
                 body.position = body.position + v * step;
                 PushOut(body, colliders);
+                if (lerp) body.StepEnds();
             }
 
             UpdateTriggers(bodies, colliders);
