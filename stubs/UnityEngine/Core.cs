@@ -72,7 +72,6 @@ namespace UnityEngine
         {
             if (t <= 0f) Destroy(obj); else if (Alive(obj)) Engine.timedDestroy.Add((obj, Time.time + t));
         }
-        public static void DontDestroyOnLoad(Object target) { }
 
         public static T FindFirstObjectByType<T>() where T : Object => Find<T>(false).FirstOrDefault();
         public static T FindAnyObjectByType<T>() where T : Object => Find<T>(false).FirstOrDefault();
@@ -270,10 +269,6 @@ namespace UnityEngine
         public void StopCoroutine(System.Collections.IEnumerator routine)
         {
             foreach (Coroutine co in Engine.coroutines.Where(c => c.owner == this && c.Root == routine).ToList()) co.Stop();
-        }
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine co in Engine.coroutines.Where(c => c.owner == this).ToList()) co.Stop();
         }
     }
 }

@@ -252,8 +252,6 @@ namespace UnityEngine
     public static class Input
     {
         public static bool GetKeyDown(KeyCode key) { var c = Control(key); return c != null && c.wasPressedThisFrame; }
-        public static bool GetKey(KeyCode key) { var c = Control(key); return c != null && c.isPressed; }
-        public static bool GetKeyUp(KeyCode key) { var c = Control(key); return c != null && c.wasReleasedThisFrame; }
 
         private static InputSystem.KeyControl Control(KeyCode code)
         {

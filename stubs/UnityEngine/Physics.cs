@@ -127,7 +127,6 @@ namespace UnityEngine
         public RigidbodyInterpolation interpolation { get; set; }
         public CollisionDetectionMode collisionDetectionMode { get; set; }
 
-        public void MovePosition(Vector3 target) { position = target; }
         /// <summary>From FixedUpdate, as scripts call it: an interpolated body turns smoothly, it is not a teleport.</summary>
         public void MoveRotation(Quaternion target) { rotation = target; placedRot = target; }
 

@@ -147,11 +147,6 @@ namespace UnityEngine
         public void EnableKeyword(string keyword) { keywords.Add(keyword); }
         public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
         public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
-        public string[] shaderKeywords
-        {
-            get { var a = new string[keywords.Count]; keywords.CopyTo(a); return a; }
-            set { keywords.Clear(); if (value != null) keywords.UnionWith(value); }
-        }
     }
 
     /// <summary>An empty placeholder mesh: only its name and local bounds.</summary>
@@ -291,7 +286,6 @@ namespace UnityEngine
         public Color color = Color.white;
         public float intensity = 1f;
         public float range = 10f;
-        public float spotAngle = 30f;
         public LightShadows shadows = LightShadows.None;
     }
 
@@ -305,7 +299,6 @@ namespace UnityEngine
         public bool orthographic;
         public float orthographicSize = 5f;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
 
         public static Camera main
         {
@@ -317,8 +310,6 @@ namespace UnityEngine
             }
         }
 
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
         public float aspect => (float)Screen.width / Screen.height;
 
         /// <summary>

@@ -101,7 +101,6 @@ namespace UnityEngine
             }
         }
 
-        public int parameterCount => declared.Length;
 
         private bool Is(int id, AnimatorControllerParameterType type) => types.TryGetValue(id, out var t) && t == type;
 

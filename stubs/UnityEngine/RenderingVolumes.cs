@@ -147,7 +147,6 @@ namespace UnityEngine.Rendering
         public bool isGlobal = true;
         public float priority;
         public float weight = 1f;
-        public float blendDistance;
         public VolumeProfile sharedProfile;
         private VolumeProfile ownProfile;
 
@@ -166,15 +165,12 @@ namespace UnityEngine.Rendering.Universal
         public MinFloatParameter threshold = new MinFloatParameter(0.9f, 0f);
         public MinFloatParameter intensity = new MinFloatParameter(0f, 0f);
         public ClampedFloatParameter scatter = new ClampedFloatParameter(0.7f, 0f, 1f);
-        public ColorParameter tint = new ColorParameter(Color.white, false, false, true);
     }
 
     public class ColorAdjustments : VolumeComponent
     {
         public FloatParameter postExposure = new FloatParameter(0f);
         public ClampedFloatParameter contrast = new ClampedFloatParameter(0f, -100f, 100f);
-        public ColorParameter colorFilter = new ColorParameter(Color.white, true, false, true);
-        public ClampedFloatParameter hueShift = new ClampedFloatParameter(0f, -180f, 180f);
         public ClampedFloatParameter saturation = new ClampedFloatParameter(0f, -100f, 100f);
     }
 

@@ -33,13 +33,6 @@ namespace UnityEngine
         public Transform root => parentValue == null ? this : parentValue.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
-        public int GetSiblingIndex() => parentValue == null ? 0 : parentValue.children.IndexOf(this);
-        public void SetAsLastSibling()
-        {
-            if (parentValue == null) return;
-            parentValue.children.Remove(this);
-            parentValue.children.Add(this);
-        }
 
         internal void Detach()
         {
@@ -133,7 +126,6 @@ namespace UnityEngine
 
         public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
         public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
     }
 }

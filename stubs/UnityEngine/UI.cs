@@ -159,8 +159,6 @@ namespace UnityEngine
             }
         }
 
-        public Canvas rootCanvas => RootOf(transform);
-
         /// <summary>The top-most Canvas on t or above it, or null.</summary>
         internal static Canvas RootOf(Transform t)
         {
