@@ -1,5 +1,5 @@
 // A stand-in for the Unity engine (the Input System package and the old Input class), written for
-// this project. Plain: keyboard, mouse and an optional gamepad whose controls the host presses,
+// this project. Plain: keyboard and mouse, whose controls the host presses,
 // releases and moves between frames; InputSystem.Update, called by the frame loop, turns what the
 // host did since the last frame into this frame's state.
 //
@@ -7,8 +7,6 @@
 //   Keyboard.current.Press(Key.Space) / Release(Key.Space)      (any Key; Enum.Parse<Key>("W") for names)
 //   Mouse.current.Press(MouseButton.Left) / Release(...)        (Left, Right, Middle)
 //   Mouse.current.MoveTo(new Vector2(x, y))                     (screen pixels, origin bottom-left)
-//   Mouse.current.ScrollBy(new Vector2(0, 120))                 (120 per wheel notch, up positive)
-//   Gamepad.Connect() / Gamepad.Disconnect(); gamepad.buttonSouth.Press() ...; gamepad.SetLeftStick(v)
 //   Every ButtonControl also has Press() and Release().
 using System;
 using System.Collections.Generic;
@@ -142,7 +140,6 @@ namespace UnityEngine.InputSystem
         public static Mouse current { get; internal set; } = new Mouse();
 
         private Vector2 hostPosition;
-        private Vector2 hostScroll;
 
         public Vector2Control position { get; } = new Vector2Control();
         /// <summary>Wheel movement this frame, 120 per notch.</summary>
@@ -153,8 +150,6 @@ namespace UnityEngine.InputSystem
 
         /// <summary>Host: move the pointer to a screen position (pixels, origin bottom-left).</summary>
         public void MoveTo(Vector2 screenPosition) { hostPosition = screenPosition; }
-        /// <summary>Host: turn the wheel; amounts add up until the next frame.</summary>
-        public void ScrollBy(Vector2 delta) { hostScroll += delta; }
         public void Press(MouseButton button) => Button(button).Press();
         public void Release(MouseButton button) => Button(button).Release();
 
@@ -164,8 +159,6 @@ namespace UnityEngine.InputSystem
         internal override void Step()
         {
             position.Set(hostPosition);
-            scroll.Set(hostScroll);
-            hostScroll = Vector2.zero;
             leftButton.Step();
             rightButton.Step();
             middleButton.Step();
@@ -174,10 +167,8 @@ namespace UnityEngine.InputSystem
 
     public class Gamepad : InputDevice
     {
-        /// <summary>Null unless the host connects one.</summary>
+        /// <summary>No gamepad on these machines: always null.</summary>
         public static Gamepad current { get; internal set; }
-
-        private Vector2 hostLeftStick;
 
         public Vector2Control leftStick { get; } = new Vector2Control();
         public ButtonControl buttonSouth { get; } = new ButtonControl();
@@ -186,23 +177,7 @@ namespace UnityEngine.InputSystem
         public ButtonControl buttonEast { get; } = new ButtonControl();
         public ButtonControl leftStickButton { get; } = new ButtonControl();
 
-        /// <summary>Host: plug in a gamepad, which becomes Gamepad.current.</summary>
-        public static Gamepad Connect() => current = new Gamepad();
-        /// <summary>Host: unplug it; Gamepad.current is null again.</summary>
-        public static void Disconnect() { current = null; }
-
-        /// <summary>Host: hold the left stick at a value (each axis -1..1); it shows in the next frame.</summary>
-        public void SetLeftStick(Vector2 value) { hostLeftStick = value; }
-
-        internal override void Step()
-        {
-            leftStick.Set(hostLeftStick);
-            buttonSouth.Step();
-            buttonWest.Step();
-            buttonNorth.Step();
-            buttonEast.Step();
-            leftStickButton.Step();
-        }
+        internal override void Step() { }
     }
 
     public static class InputSystem
@@ -212,7 +187,6 @@ namespace UnityEngine.InputSystem
         {
             Keyboard.current?.Step();
             Mouse.current?.Step();
-            Gamepad.current?.Step();
         }
 
         /// <summary>A full engine reset: fresh devices with everything up, pointer at 0,0, no gamepad, no event system.</summary>
