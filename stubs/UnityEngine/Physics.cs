@@ -16,7 +16,6 @@ namespace UnityEngine
     /// <summary>Keeps its values; the stand-in has no friction.</summary>
     public class PhysicsMaterial : Object
     {
-        public PhysicsMaterial() { }
         public PhysicsMaterial(string name) { this.name = name; }
 
         public float dynamicFriction { get; set; } = 0.6f;
@@ -30,7 +29,6 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     /// <summary>A collider counts as its world bounds. A plain Collider has no shape of its own (an empty box at its transform).</summary>
@@ -67,8 +65,8 @@ namespace UnityEngine
                         c.y + ((i & 2) == 0 ? -h.y : h.y),
                         c.z + ((i & 4) == 0 ? -h.z : h.z));
                     Vector3 w = m.MultiplyPoint3x4(corner);
-                    lo = new Vector3(Math.Min(lo.x, w.x), Math.Min(lo.y, w.y), Math.Min(lo.z, w.z));
-                    hi = new Vector3(Math.Max(hi.x, w.x), Math.Max(hi.y, w.y), Math.Max(hi.z, w.z));
+                    lo = Physics.Min(lo, w);
+                    hi = Vector3.Max(hi, w);
                 }
                 return new Bounds((lo + hi) * 0.5f, hi - lo);
             }
@@ -176,15 +174,13 @@ namespace UnityEngine
         private const float ContactSlop = 1e-5f;
         private const int PushIterations = 8;
 
-        private static Vector3 gravityValue = new Vector3(0f, -9.81f, 0f);
         // Pairs of colliders (by instance id, smaller first) overlapping at the end of the last step.
         private static HashSet<(int, int)> triggerPairs = new HashSet<(int, int)>();
 
-        public static Vector3 gravity { get => gravityValue; set => gravityValue = value; }
+        public static Vector3 gravity { get; } = new Vector3(0f, -9.81f, 0f);
 
         internal static void ResetState()
         {
-            gravityValue = new Vector3(0f, -9.81f, 0f);
             triggerPairs = new HashSet<(int, int)>();
         }
 
@@ -192,10 +188,6 @@ namespace UnityEngine
         public static void SyncTransforms() { }
 
         // ------------------------------------------------------------------ queries
-
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Cast(ray.origin, ray.direction, 0f, results, maxDistance, layerMask, queryTriggerInteraction);
 
         public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
@@ -218,8 +210,7 @@ namespace UnityEngine
             foreach (Collider c in Candidates(layerMask, queryTriggerInteraction))
             {
                 if (count >= results.Length) break;
-                Bounds b = c.bounds;
-                if ((b.ClosestPoint(position) - position).sqrMagnitude <= radius * radius)
+                if (SqrDistanceToBox(position, c.bounds) <= radius * radius)
                     results[count++] = c;
             }
             return count;
@@ -312,6 +303,9 @@ namespace UnityEngine
 
         private static float Axis(Vector3 v, int i) => i == 0 ? v.x : i == 1 ? v.y : v.z;
 
+        internal static Vector3 Min(Vector3 a, Vector3 b) =>
+            new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
+
         private static Vector3 AxisVector(int i, float value) =>
             i == 0 ? new Vector3(value, 0f, 0f) : i == 1 ? new Vector3(0f, value, 0f) : new Vector3(0f, 0f, value);
 
@@ -383,18 +377,17 @@ namespace UnityEngine
         /// <summary>One physics step: move the bodies, push them out of solid colliders, then send trigger enters.</summary>
         public static void Simulate(float step)
         {
+            // Both found on active objects only; no script runs until the trigger messages.
             Rigidbody[] bodies = Object.FindObjectsByType<Rigidbody>(FindObjectsSortMode.None);
-            var colliders = new List<Collider>();
-            foreach (Collider c in Object.FindObjectsByType<Collider>(FindObjectsSortMode.None))
-                if (c.Live) colliders.Add(c);
+            List<Collider> colliders = Candidates(AllLayers, QueryTriggerInteraction.Collide);
 
             foreach (Rigidbody body in bodies)
             {
-                if (body == null || body.isKinematic || !body.gameObject.activeInHierarchy) continue;
+                if (body.isKinematic) continue;
                 bool lerp = body.interpolation == RigidbodyInterpolation.Interpolate;
                 if (lerp) body.StepStarts();
                 Vector3 v = body.linearVelocity;
-                if (body.useGravity) v += gravityValue * step;
+                if (body.useGravity) v += gravity * step;
                 body.linearVelocity = v;
                 body.position = body.position + v * step;
                 PushOut(body, colliders);
@@ -413,7 +406,8 @@ namespace UnityEngine
         {
             Transform bt = body.transform;
             bool any = false;
-            Vector3 lo = Vector3.zero, hi = Vector3.zero;
+            Vector3 lo = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
+            Vector3 hi = -lo;
             var others = new List<Bounds>();
             foreach (Collider c in colliders)
             {
@@ -421,13 +415,9 @@ namespace UnityEngine
                 Bounds b = c.bounds;
                 if (c.transform.IsChildOf(bt))
                 {
-                    Vector3 bl = b.min, bh = b.max;
-                    if (!any) { lo = bl; hi = bh; any = true; }
-                    else
-                    {
-                        lo = new Vector3(Math.Min(lo.x, bl.x), Math.Min(lo.y, bl.y), Math.Min(lo.z, bl.z));
-                        hi = new Vector3(Math.Max(hi.x, bh.x), Math.Max(hi.y, bh.y), Math.Max(hi.z, bh.z));
-                    }
+                    lo = Min(lo, b.min);
+                    hi = Vector3.Max(hi, b.max);
+                    any = true;
                 }
                 else others.Add(b);
             }
@@ -473,8 +463,7 @@ namespace UnityEngine
                 lo += move;
                 hi += move;
                 shift += move;
-                if (Axis(v, bestAxis) * bestSign < 0f)
-                    v = bestAxis == 0 ? new Vector3(0f, v.y, v.z) : bestAxis == 1 ? new Vector3(v.x, 0f, v.z) : new Vector3(v.x, v.y, 0f);
+                if (Axis(v, bestAxis) * bestSign < 0f) v -= AxisVector(bestAxis, Axis(v, bestAxis));
             }
             if (shift.x != 0f || shift.y != 0f || shift.z != 0f)
             {
@@ -507,7 +496,6 @@ namespace UnityEngine
 
             foreach (Rigidbody body in bodies)
             {
-                if (body == null || !body.gameObject.activeInHierarchy) continue;
                 Transform bt = body.transform;
                 foreach (Collider own in colliders)
                 {

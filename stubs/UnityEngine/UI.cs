@@ -60,9 +60,6 @@ namespace UnityEngine
         {
             this.left = left; this.right = right; this.top = top; this.bottom = bottom;
         }
-
-        public int horizontal => left + right;
-        public int vertical => top + bottom;
     }
 
     public class RectTransform : Transform
@@ -131,33 +128,21 @@ namespace UnityEngine
     [RequireComponent(typeof(RectTransform))]
     public class Canvas : Behaviour
     {
-        private float scaleFactorValue = 1f;
-
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
         public int sortingOrder { get; set; }
 
-        /// <summary>On a root canvas with an enabled CanvasScaler, the scaler's scale; otherwise the value set (1).</summary>
+        /// <summary>On a root canvas with an enabled CanvasScaler, the scaler's scale; otherwise 1.</summary>
         public float scaleFactor
         {
             get
             {
                 CanvasScaler scaler = GetComponent<CanvasScaler>();
-                if (scaler != null && scaler.enabled && isRootCanvas) return scaler.ComputeScale();
-                return scaleFactorValue;
+                return scaler != null && scaler.enabled && isRootCanvas ? scaler.ComputeScale() : 1f;
             }
-            set => scaleFactorValue = value;
         }
 
         /// <summary>True when no object above this one has a Canvas.</summary>
-        public bool isRootCanvas
-        {
-            get
-            {
-                for (Transform t = transform.parent; t != null; t = t.parent)
-                    if (t.GetComponent<Canvas>() != null) return false;
-                return true;
-            }
-        }
+        public bool isRootCanvas => NearestOf(transform.parent) == null;
 
         /// <summary>The top-most Canvas on t or above it, or null.</summary>
         internal static Canvas RootOf(Transform t)
@@ -188,6 +173,14 @@ namespace UnityEngine
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
+
+        /// <summary>The enabled CanvasGroups on t and above it, nearest first.</summary>
+        internal static IEnumerable<CanvasGroup> EnabledAtOrAbove(Transform t)
+        {
+            for (; t != null; t = t.parent)
+                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
+                    if (g.enabled) yield return g;
+        }
     }
 }
 
@@ -253,30 +246,20 @@ namespace UnityEngine.UI
     public class CanvasScaler : UIBehaviour
     {
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-        public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
 
         public ScaleMode uiScaleMode { get; set; } = ScaleMode.ConstantPixelSize;
         public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
-        public ScreenMatchMode screenMatchMode { get; set; } = ScreenMatchMode.MatchWidthOrHeight;
         public float matchWidthOrHeight { get; set; }
-        public float scaleFactor { get; set; } = 1f;
 
         // ScaleWithScreenSize: width and height ratios blended in log space by matchWidthOrHeight
-        // (0 = width, 1 = height); Expand takes the smaller ratio, Shrink the larger.
+        // (0 = width, 1 = height). The other modes keep the scale at 1.
         internal float ComputeScale()
         {
-            if (uiScaleMode == ScaleMode.ConstantPixelSize) return scaleFactor;
             if (uiScaleMode != ScaleMode.ScaleWithScreenSize) return 1f;
             float w = Screen.width / referenceResolution.x;
             float h = Screen.height / referenceResolution.y;
-            switch (screenMatchMode)
-            {
-                case ScreenMatchMode.Expand: return Math.Min(w, h);
-                case ScreenMatchMode.Shrink: return Math.Max(w, h);
-                default:
-                    double log = Math.Log2(w) + (Math.Log2(h) - Math.Log2(w)) * matchWidthOrHeight;
-                    return (float)Math.Pow(2.0, log);
-            }
+            double log = Math.Log2(w) + (Math.Log2(h) - Math.Log2(w)) * matchWidthOrHeight;
+            return (float)Math.Pow(2.0, log);
         }
     }
 
@@ -291,11 +274,9 @@ namespace UnityEngine.UI
         public RectTransform rectTransform => transform as RectTransform;
     }
 
-    public abstract class MaskableGraphic : Graphic { }
+    public class Image : Graphic { }
 
-    public class Image : MaskableGraphic { }
-
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         private string textValue = "";
 
@@ -351,11 +332,7 @@ namespace UnityEngine.UI
         /// <summary>Interactable, and no enabled CanvasGroup at or above it has interactable off.</summary>
         public bool IsInteractable()
         {
-            if (!interactable) return false;
-            for (Transform t = transform; t != null; t = t.parent)
-                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
-                    if (g.enabled && !g.interactable) return false;
-            return true;
+            return interactable && !CanvasGroup.EnabledAtOrAbove(transform).Any(g => !g.interactable);
         }
     }
 
@@ -429,7 +406,7 @@ namespace UnityEngine.UI
         private static bool CoversScreen(Rect r) => r.x <= 0f && r.y <= 0f && r.x + r.width >= Screen.width && r.y + r.height >= Screen.height;
 
         /// <summary>The top-most raycast target whose screen rectangle holds the point, or null.</summary>
-        public static Graphic RaycastTop(Vector2 screenPoint)
+        internal static Graphic RaycastTop(Vector2 screenPoint)
         {
             List<Graphic> order = DrawOrder();
             for (int i = order.Count - 1; i >= 0; i--)
@@ -443,7 +420,7 @@ namespace UnityEngine.UI
                 Rect r = rt.GetScreenRect();
                 bool inside = screenPoint.x >= r.x && screenPoint.x < r.x + r.width
                               && screenPoint.y >= r.y && screenPoint.y < r.y + r.height;
-                if (!inside || BlockedByGroup(g.transform)) continue;
+                if (!inside || CanvasGroup.EnabledAtOrAbove(g.transform).Any(c => !c.blocksRaycasts)) continue;
                 return g;
             }
             return null;
@@ -456,38 +433,26 @@ namespace UnityEngine.UI
             IEnumerable<Canvas> roots = Object.FindObjectsByType<Canvas>(FindObjectsSortMode.None)
                 .Where(c => c.isActiveAndEnabled && c.isRootCanvas)
                 .OrderBy(c => c.sortingOrder);
-            foreach (Canvas root in roots) Collect(root.transform, root.transform, list);
+            foreach (Canvas root in roots) Collect(root.transform, list);
             return list;
         }
 
-        private static void Collect(Transform t, Transform root, List<Graphic> list)
+        // Skips inactive objects and disabled nested canvases (a root canvas here is enabled).
+        private static void Collect(Transform t, List<Graphic> list)
         {
             if (!t.gameObject.activeInHierarchy) return;
-            if (t != root)
-            {
-                Canvas nested = t.GetComponent<Canvas>();
-                if (nested != null && !nested.enabled) return;
-            }
+            Canvas canvas = t.GetComponent<Canvas>();
+            if (canvas != null && !canvas.enabled) return;
             foreach (Graphic g in t.GetComponents<Graphic>())
                 if (g.enabled) list.Add(g);
-            for (int i = 0; i < t.childCount; i++) Collect(t.GetChild(i), root, list);
+            for (int i = 0; i < t.childCount; i++) Collect(t.GetChild(i), list);
         }
 
         private static float EffectiveAlpha(Graphic g)
         {
             float alpha = g.color.a;
-            for (Transform t = g.transform; t != null; t = t.parent)
-                foreach (CanvasGroup group in t.GetComponents<CanvasGroup>())
-                    if (group.enabled) alpha *= group.alpha;
+            foreach (CanvasGroup group in CanvasGroup.EnabledAtOrAbove(g.transform)) alpha *= group.alpha;
             return alpha;
-        }
-
-        private static bool BlockedByGroup(Transform t)
-        {
-            for (; t != null; t = t.parent)
-                foreach (CanvasGroup group in t.GetComponents<CanvasGroup>())
-                    if (group.enabled && !group.blocksRaycasts) return true;
-            return false;
         }
 
         // Removes <b>, <i>, <size=..>, <color=..> and their closing tags; text inside a colour whose
