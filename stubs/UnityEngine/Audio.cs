@@ -31,14 +31,13 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Plays clips by printing a line for each; isPlaying follows Play, Stop and the clip length.</summary>
+    /// <summary>Plays clips by printing a line for each; isPlaying follows Play and the clip length.</summary>
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
         public bool loop;
         /// <summary>Kept only: the stand-in starts no sound by itself.</summary>
         public bool playOnAwake = true;
-        public bool mute;
 
         private float volumeValue = 1f;
         private float pitchValue = 1f;
@@ -49,7 +48,6 @@ namespace UnityEngine
         public float spatialBlend { get => spatialBlendValue; set => spatialBlendValue = Mathf.Clamp01(value); }
 
         // Play: the clip started at playStart; one-shots keep the source busy until oneShotEnd.
-        private bool playing;
         private AudioClip playingClip;
         private float playStart;
         private float oneShotEnd = float.NegativeInfinity;
@@ -60,7 +58,7 @@ namespace UnityEngine
             {
                 float now = Time.time;
                 if (now < oneShotEnd) return true;
-                if (!playing || playingClip == null) return false;
+                if (playingClip == null) return false;
                 return loop || now < playStart + playingClip.length;
             }
         }
@@ -69,20 +67,10 @@ namespace UnityEngine
         {
             if (clip == null) return;
             if (!CanPlay()) return;
-            playing = true;
             playingClip = clip;
             playStart = Time.time;
-            Print(name, clip, $"volume {F(volume)}, pitch {F(pitch)}{(loop ? ", loop" : "")}{(mute ? ", muted" : "")}");
+            Print(name, clip, $"volume {F(volume)}, pitch {F(pitch)}{(loop ? ", loop" : "")}");
         }
-
-        public void Stop()
-        {
-            playing = false;
-            playingClip = null;
-            oneShotEnd = float.NegativeInfinity;
-        }
-
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
 
         /// <summary>The printed volume is the one heard: volumeScale times the source's volume.</summary>
         public void PlayOneShot(AudioClip clip, float volumeScale)
@@ -90,17 +78,15 @@ namespace UnityEngine
             if (clip == null) return;
             if (!CanPlay()) return;
             oneShotEnd = Math.Max(oneShotEnd, Time.time + clip.length);
-            Print(name, clip, $"volume {F(volume * volumeScale)}, pitch {F(pitch)}{(mute ? ", muted" : "")}");
+            Print(name, clip, $"volume {F(volume * volumeScale)}, pitch {F(pitch)}");
         }
 
-        /// <summary>Unity plays the clip from a temporary object named "One shot audio" at the point.</summary>
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) => PlayClipAtPoint(clip, position, 1f);
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
+        /// <summary>Unity plays the clip, at full volume, from a temporary object named "One shot audio" at the point.</summary>
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
         {
             if (clip == null) return;
             Print("One shot audio", clip,
-                $"at ({F(position.x)}, {F(position.y)}, {F(position.z)}), volume {F(volume)}");
+                $"at ({F(position.x)}, {F(position.y)}, {F(position.z)}), volume {F(1f)}");
         }
 
         private bool CanPlay()

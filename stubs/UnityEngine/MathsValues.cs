@@ -66,9 +66,9 @@ namespace UnityEngine
             m_extents = size * 0.5f;
         }
 
-        public Vector3 center { get => m_center; set => m_center = value; }
-        public Vector3 extents { get => m_extents; set => m_extents = value; }
-        public Vector3 size { get => m_extents * 2f; set => m_extents = value * 0.5f; }
+        public Vector3 center => m_center;
+        public Vector3 extents => m_extents;
+        public Vector3 size => m_extents * 2f;
         public Vector3 min => m_center - m_extents;
         public Vector3 max => m_center + m_extents;
 
@@ -112,8 +112,8 @@ namespace UnityEngine
             m_direction = direction.normalized;
         }
 
-        public Vector3 origin { get => m_origin; set => m_origin = value; }
-        public Vector3 direction { get => m_direction; set => m_direction = value.normalized; }
+        public Vector3 origin => m_origin;
+        public Vector3 direction => m_direction;
 
         public Vector3 GetPoint(float distance) => m_origin + m_direction * distance;
 
@@ -132,9 +132,6 @@ namespace UnityEngine
             m_normal = inNormal.normalized;
             m_distance = -Vector3.Dot(m_normal, inPoint);
         }
-
-        public Vector3 normal => m_normal;
-        public float distance => m_distance;
 
         // enter is the distance along the ray to the plane; false when the ray is parallel to it
         // (enter 0) or the plane is behind the ray's origin.
@@ -156,8 +153,6 @@ namespace UnityEngine
     public struct LayerMask
     {
         int m_Mask;
-
-        public int value { get => m_Mask; set => m_Mask = value; }
 
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int bits) => new LayerMask { m_Mask = bits };
@@ -182,8 +177,6 @@ namespace UnityEngine
             m_keys = keys == null ? new Keyframe[0] : (Keyframe[])keys.Clone();
             Array.Sort(m_keys, (p, q) => p.time.CompareTo(q.time));
         }
-
-        public Keyframe[] keys => (Keyframe[])m_keys.Clone();
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
             new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));

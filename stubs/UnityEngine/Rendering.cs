@@ -22,7 +22,7 @@ namespace UnityEngine
     /// </summary>
     public class Shader : Object
     {
-        // Name -> declared properties. The main colour property is listed first when there is one.
+        // Name -> declared properties.
         private static readonly Dictionary<string, string[]> Known = new Dictionary<string, string[]>
         {
             ["Standard"] = new[] { "_Color", "_MainTex", "_Cutoff", "_Glossiness", "_Metallic", "_BumpMap", "_EmissionColor", "_EmissionMap" },
@@ -36,17 +36,11 @@ namespace UnityEngine
         private static readonly Dictionary<string, Shader> Found = new Dictionary<string, Shader>();
 
         private readonly HashSet<int> declared = new HashSet<int>();
-        internal string mainColorProperty;
 
-        /// <summary>A shader declaring the given properties (for the host; the first colour-like one is the main colour).</summary>
-        public Shader(string name, params string[] properties)
+        private Shader(string name, string[] properties)
         {
             this.name = name;
-            foreach (string p in properties)
-            {
-                declared.Add(PropertyToID(p));
-                if (mainColorProperty == null && (p == "_BaseColor" || p == "_Color")) mainColorProperty = p;
-            }
+            foreach (string p in properties) declared.Add(PropertyToID(p));
         }
 
         public static Shader Find(string name)
@@ -80,14 +74,13 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Keeps colours, floats and keywords. HasProperty answers from the shader's declared properties;
+    /// Keeps colours and keywords. HasProperty answers from the shader's declared properties;
     /// a new material's colours start white (black for emission), as the shaders' defaults.
     /// </summary>
     public class Material : Object
     {
         private Shader shaderValue;
         private readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
-        private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
         private readonly HashSet<string> keywords = new HashSet<string>();
 
         public MaterialGlobalIlluminationFlags globalIlluminationFlags = MaterialGlobalIlluminationFlags.EmissiveIsBlack;
@@ -105,23 +98,8 @@ namespace UnityEngine
             name = source.name;
             shaderValue = source.shaderValue;
             foreach (var kv in source.colors) colors[kv.Key] = kv.Value;
-            foreach (var kv in source.floats) floats[kv.Key] = kv.Value;
             keywords.UnionWith(source.keywords);
             globalIlluminationFlags = source.globalIlluminationFlags;
-        }
-
-        /// <summary>Changing the shader keeps the stored values, as Unity does for properties both declare.</summary>
-        public Shader shader
-        {
-            get => shaderValue;
-            set { if (value != null) shaderValue = value; }
-        }
-
-        /// <summary>The shader's main colour: _BaseColor on URP shaders, _Color otherwise.</summary>
-        public Color color
-        {
-            get => GetColor(shaderValue.mainColorProperty ?? "_Color");
-            set => SetColor(shaderValue.mainColorProperty ?? "_Color", value);
         }
 
         private void SetDefaults()
@@ -139,11 +117,6 @@ namespace UnityEngine
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
         public Color GetColor(int nameID) => colors.TryGetValue(nameID, out Color c) ? c : new Color(0f, 0f, 0f, 0f);
 
-        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
-        public void SetFloat(int nameID, float value) { floats[nameID] = value; }
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => floats.TryGetValue(nameID, out float f) ? f : 0f;
-
         public void EnableKeyword(string keyword) { keywords.Add(keyword); }
         public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
         public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
@@ -155,16 +128,7 @@ namespace UnityEngine
         public Bounds bounds;
     }
 
-    public class Texture : Object
-    {
-        public virtual int width { get; set; }
-        public virtual int height { get; set; }
-    }
-
-    public class Texture2D : Texture
-    {
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
-    }
+    public class Texture2D : Object { }
 
     /// <summary>
     /// Keeps its material slots. sharedMaterials hands out copies of the slot array; material and
@@ -208,7 +172,6 @@ namespace UnityEngine
                 for (int i = 0; i < slots.Length; i++) Instance(i);
                 return (Material[])slots.Clone();
             }
-            set => sharedMaterials = value;
         }
 
         private Material Instance(int i)
@@ -274,7 +237,6 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh;
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
     }
 
     public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3, Rectangle = 3, Disc = 4 }
@@ -313,8 +275,8 @@ namespace UnityEngine
         public float aspect => (float)Screen.width / Screen.height;
 
         /// <summary>
-        /// The ray from the near plane through a pixel (origin bottom-left; z is ignored). Vertical
-        /// field of view for perspective cameras, orthographicSize (half height) for orthographic ones.
+        /// The ray from the near plane through a pixel (origin bottom-left; z is ignored), by the
+        /// vertical field of view (nothing makes a camera orthographic).
         /// </summary>
         public Ray ScreenPointToRay(Vector3 pos)
         {
@@ -322,11 +284,6 @@ namespace UnityEngine
             float ny = 2f * pos.y / Screen.height - 1f;
             Quaternion rot = transform.rotation;
             Vector3 camPos = transform.position;
-            if (orthographic)
-            {
-                var local = new Vector3(nx * orthographicSize * aspect, ny * orthographicSize, nearClipPlane);
-                return new Ray(camPos + rot * local, rot * Vector3.forward);
-            }
             float tanHalf = (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
             var dir = new Vector3(nx * tanHalf * aspect, ny * tanHalf, 1f);
             return new Ray(camPos + rot * (dir * nearClipPlane), (rot * dir).normalized);

@@ -12,11 +12,6 @@ namespace UnityEngine
     {
         public string name = "";
         public AnimatorControllerParameterType type = AnimatorControllerParameterType.Float;
-        public float defaultFloat;
-        public int defaultInt;
-        public bool defaultBool;
-
-        public AnimatorControllerParameter() { }
 
         public AnimatorControllerParameter(string name, AnimatorControllerParameterType type)
         {
@@ -31,8 +26,7 @@ namespace UnityEngine
 
     /// <summary>
     /// A controller as the host builds it: a list of declared parameters (no states).
-    /// e.g. new RuntimeAnimatorController(new AnimatorControllerParameter("Speed", AnimatorControllerParameterType.Float))
-    /// or new RuntimeAnimatorController().AddParameter("Climbing", AnimatorControllerParameterType.Bool).
+    /// e.g. new RuntimeAnimatorController(new AnimatorControllerParameter("Speed", AnimatorControllerParameterType.Float)).
     /// </summary>
     public class RuntimeAnimatorController : Object
     {
@@ -45,12 +39,6 @@ namespace UnityEngine
                     if (p != null) declared.Add(p.Copy());
         }
 
-        public RuntimeAnimatorController AddParameter(string name, AnimatorControllerParameterType type)
-        {
-            declared.Add(new AnimatorControllerParameter(name, type));
-            return this;
-        }
-
         /// <summary>Copies of the declared parameters.</summary>
         public AnimatorControllerParameter[] parameters => declared.ConvertAll(p => p.Copy()).ToArray();
     }
@@ -58,62 +46,44 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         private RuntimeAnimatorController controller;
-        private AnimatorControllerParameter[] declared = new AnimatorControllerParameter[0];
         private readonly Dictionary<int, AnimatorControllerParameterType> types = new Dictionary<int, AnimatorControllerParameterType>();
         private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
-        private readonly Dictionary<int, int> ints = new Dictionary<int, int>();
         private readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
         private readonly Dictionary<int, float> dampVelocity = new Dictionary<int, float>();
 
         public bool applyRootMotion;
 
-        /// <summary>Assigning a controller declares its parameters, set to their defaults.</summary>
+        /// <summary>Assigning a controller declares its parameters, at 0 and false.</summary>
         public RuntimeAnimatorController runtimeAnimatorController
         {
             get => controller;
             set
             {
                 controller = value;
-                declared = value != null ? value.parameters : new AnimatorControllerParameter[0];
-                types.Clear(); floats.Clear(); ints.Clear(); bools.Clear(); dampVelocity.Clear();
-                foreach (AnimatorControllerParameter p in declared)
+                types.Clear(); floats.Clear(); bools.Clear(); dampVelocity.Clear();
+                foreach (AnimatorControllerParameter p in parameters)
                 {
                     int h = p.nameHash;
                     if (types.ContainsKey(h)) continue;
                     types[h] = p.type;
-                    switch (p.type)
-                    {
-                        case AnimatorControllerParameterType.Float: floats[h] = p.defaultFloat; break;
-                        case AnimatorControllerParameterType.Int: ints[h] = p.defaultInt; break;
-                        default: bools[h] = p.defaultBool; break;
-                    }
+                    if (p.type == AnimatorControllerParameterType.Float) floats[h] = 0f;
+                    else bools[h] = false;
                 }
             }
         }
 
-        public AnimatorControllerParameter[] parameters
-        {
-            get
-            {
-                var copy = new AnimatorControllerParameter[declared.Length];
-                for (int i = 0; i < copy.Length; i++) copy[i] = declared[i].Copy();
-                return copy;
-            }
-        }
-
+        /// <summary>Copies of the controller's parameters.</summary>
+        public AnimatorControllerParameter[] parameters =>
+            controller != null ? controller.parameters : new AnimatorControllerParameter[0];
 
         private bool Is(int id, AnimatorControllerParameterType type) => types.TryGetValue(id, out var t) && t == type;
 
-        public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
         public void SetFloat(int id, float value)
         {
             if (!Is(id, AnimatorControllerParameterType.Float)) return;
             floats[id] = value;
             dampVelocity[id] = 0f;
         }
-
-        public void SetFloat(string name, float value, float dampTime, float deltaTime) =>
-            SetFloat(StringToHash(name), value, dampTime, deltaTime);
 
         /// <summary>Moves the value toward the target, critically damped over about dampTime seconds.</summary>
         public void SetFloat(int id, float value, float dampTime, float deltaTime)
@@ -136,23 +106,13 @@ namespace UnityEngine
             floats[id] = value + (change + temp) * exp;
         }
 
-        public float GetFloat(string name) => GetFloat(StringToHash(name));
         public float GetFloat(int id) => floats.TryGetValue(id, out float v) ? v : 0f;
 
-        public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
-        public void SetInteger(int id, int value) { if (Is(id, AnimatorControllerParameterType.Int)) ints[id] = value; }
-        public int GetInteger(string name) => GetInteger(StringToHash(name));
-        public int GetInteger(int id) => ints.TryGetValue(id, out int v) ? v : 0;
-
-        public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
         public void SetBool(int id, bool value) { if (Is(id, AnimatorControllerParameterType.Bool)) bools[id] = value; }
-        public bool GetBool(string name) => GetBool(StringToHash(name));
         public bool GetBool(int id) => bools.TryGetValue(id, out bool v) && v;
 
         /// <summary>A trigger stays set until ResetTrigger: there is no state machine to consume it.</summary>
-        public void SetTrigger(string name) => SetTrigger(StringToHash(name));
         public void SetTrigger(int id) { if (Is(id, AnimatorControllerParameterType.Trigger)) bools[id] = true; }
-        public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
         public void ResetTrigger(int id) { if (Is(id, AnimatorControllerParameterType.Trigger)) bools[id] = false; }
 
         /// <summary>CRC-32 of the name's UTF-8 bytes.</summary>

@@ -22,17 +22,12 @@ namespace UnityEngine
         private readonly ShapeData shapeData = new ShapeData();
         private readonly NoiseData noiseData = new NoiseData();
         private readonly ColorOverLifetimeData colorData = new ColorOverLifetimeData();
-        private bool playing = true; // playOnAwake is on by default
 
         public MainModule main => new MainModule(mainData);
         public EmissionModule emission => new EmissionModule(emissionData);
         public ShapeModule shape => new ShapeModule(shapeData);
         public NoiseModule noise => new NoiseModule(noiseData);
         public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(colorData);
-
-        public bool isPlaying => playing;
-        public void Play() { playing = true; }
-        public void Stop() { playing = false; }
 
         internal sealed class MainData
         {
@@ -42,20 +37,15 @@ namespace UnityEngine
             public MinMaxCurve startSize = 1f;
             public MinMaxGradient startColor = Color.white;
             public int maxParticles = 1000;
-            public bool loop = true;
-            public bool playOnAwake = true;
-            public float duration = 5f;
         }
 
         internal sealed class EmissionData
         {
-            public bool enabled = true;
             public MinMaxCurve rateOverTime = 10f;
         }
 
         internal sealed class ShapeData
         {
-            public bool enabled = true;
             public ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone;
             public Vector3 scale = Vector3.one;
         }
@@ -83,16 +73,12 @@ namespace UnityEngine
             public MinMaxCurve startSize { get => d.startSize; set => d.startSize = value; }
             public MinMaxGradient startColor { get => d.startColor; set => d.startColor = value; }
             public int maxParticles { get => d.maxParticles; set => d.maxParticles = Math.Max(0, value); }
-            public bool loop { get => d.loop; set => d.loop = value; }
-            public bool playOnAwake { get => d.playOnAwake; set => d.playOnAwake = value; }
-            public float duration { get => d.duration; set => d.duration = value; }
         }
 
         public struct EmissionModule
         {
             private readonly EmissionData d;
             internal EmissionModule(EmissionData data) { d = data; }
-            public bool enabled { get => d.enabled; set => d.enabled = value; }
             public MinMaxCurve rateOverTime { get => d.rateOverTime; set => d.rateOverTime = value; }
         }
 
@@ -100,7 +86,6 @@ namespace UnityEngine
         {
             private readonly ShapeData d;
             internal ShapeModule(ShapeData data) { d = data; }
-            public bool enabled { get => d.enabled; set => d.enabled = value; }
             public ParticleSystemShapeType shapeType { get => d.shapeType; set => d.shapeType = value; }
             public Vector3 scale { get => d.scale; set => d.scale = value; }
         }

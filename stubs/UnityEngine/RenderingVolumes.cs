@@ -68,43 +68,13 @@ namespace UnityEngine.Rendering
         public override float value { get => m_Value; set => m_Value = Mathf.Clamp(value, min, max); }
     }
 
-    public class ColorParameter : VolumeParameter<Color>
-    {
-        public bool hdr;
-        public bool showAlpha = true;
-        public ColorParameter(Color value, bool overrideState = false) : base(value, overrideState) { }
-        public ColorParameter(Color value, bool hdr, bool showAlpha, bool showEyeDropper, bool overrideState = false)
-            : base(value, overrideState)
-        {
-            this.hdr = hdr;
-            this.showAlpha = showAlpha;
-        }
-    }
-
     /// <summary>A set of parameters (its public VolumeParameter fields) kept in a profile.</summary>
     public class VolumeComponent : ScriptableObject
     {
-        public bool active = true;
-        private List<VolumeParameter> parameterList;
-
-        public IReadOnlyList<VolumeParameter> parameters
-        {
-            get
-            {
-                if (parameterList == null)
-                {
-                    parameterList = new List<VolumeParameter>();
-                    foreach (FieldInfo f in GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-                        if (typeof(VolumeParameter).IsAssignableFrom(f.FieldType) && f.GetValue(this) is VolumeParameter p)
-                            parameterList.Add(p);
-                }
-                return parameterList;
-            }
-        }
-
         public void SetAllOverridesTo(bool state)
         {
-            foreach (VolumeParameter p in parameters) p.overrideState = state;
+            foreach (FieldInfo f in GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+                if (f.GetValue(this) is VolumeParameter p) p.overrideState = state;
         }
     }
 
@@ -138,23 +108,11 @@ namespace UnityEngine.Rendering
         }
     }
 
-    /// <summary>
-    /// A volume's settings. profile is the volume's own profile when one was assigned, else the shared
-    /// one (no copy is made).
-    /// </summary>
+    /// <summary>A volume's settings: its profile.</summary>
     public class Volume : MonoBehaviour
     {
         public bool isGlobal = true;
-        public float priority;
-        public float weight = 1f;
-        public VolumeProfile sharedProfile;
-        private VolumeProfile ownProfile;
-
-        public VolumeProfile profile
-        {
-            get => ownProfile != null ? ownProfile : sharedProfile;
-            set => ownProfile = value;
-        }
+        public VolumeProfile profile;
     }
 }
 
@@ -176,7 +134,6 @@ namespace UnityEngine.Rendering.Universal
 
     public class Vignette : VolumeComponent
     {
-        public ColorParameter color = new ColorParameter(Color.black, false, false, true);
         public ClampedFloatParameter intensity = new ClampedFloatParameter(0f, 0f, 1f);
         public ClampedFloatParameter smoothness = new ClampedFloatParameter(0.2f, 0.01f, 1f);
     }
