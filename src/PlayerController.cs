@@ -91,6 +91,9 @@ public class PlayerController : MonoBehaviour
     public bool IsControlLocked => controlLocked;
     public float SpeedMultiplier => speedMultiplier;
 
+    // Скорость отрыва для высоты прыжка jumpHeight: v = sqrt(2gh).
+    float JumpVelocity => Mathf.Sqrt(Mathf.Max(0f, -2f * Physics.gravity.y * gravityScale * jumpHeight));
+
     Rigidbody rb;
     CapsuleCollider col;
     Camera cam;
@@ -142,7 +145,7 @@ public class PlayerController : MonoBehaviour
 
         // Takeoff speed from v² = 2gh, so jumpHeight 1.3 m with gravity −9.81 × 2.2 gives about
         // 7.5 m/s. Max guards against a negative product when gravity points up.
-        float jumpV = Mathf.Sqrt(Mathf.Max(0f, -2f * Physics.gravity.y * gravityScale * jumpHeight));
+        float jumpV = JumpVelocity;
         GUI.Label(new Rect(10f, 10f, 600f, 140f),
             $"Grounded: {grounded}\nVerticalVel: {verticalVel:F2}\nCoyote: {coyoteTimer:F2}   JumpBuffer: {jumpBufferTimer:F2}\n" +
             $"JumpVelocity: {jumpV:F2}   Space held: {GameInput.JumpHeld}");
@@ -368,10 +371,10 @@ public class PlayerController : MonoBehaviour
 
         jumpBufferTimer -= dt;
 
-        // Нажатие из буфера, пока не вышло время койота: отрыв со скоростью v = sqrt(2gh).
+        // Нажатие из буфера, пока не вышло время койота, - отрыв.
         if (jumpBufferTimer > 0f && coyoteTimer > 0f)
         {
-            verticalVel = Mathf.Sqrt(Mathf.Max(0f, -2f * Physics.gravity.y * gravityScale * jumpHeight));
+            verticalVel = JumpVelocity;
             jumpBufferTimer = 0f;
             coyoteTimer = 0f;
             grounded = false;
