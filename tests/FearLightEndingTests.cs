@@ -182,7 +182,7 @@ public class FearLightEndingTests
         play.Do("menu Тест: ударить молнией сейчас", "wait 0.05");
         Assert.True(Play.Named("Окно").GetComponent<Light>().enabled);
         Assert.Contains("[sound] CreakAudio: creak", play.Do("menu Тест: скрип пола сейчас"));
-        play.Do(EndNow, "wait 4");
+        play.Do(EndNow, "wait 5.5");
         Assert.True(Play.Find<EndingUI>().IsEnding);
         Assert.Contains("Несмотря на страх", play.Screen());
     }

@@ -12,8 +12,6 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
     [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
     [AttributeUsage(AttributeTargets.Field)] public class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class MinAttribute : Attribute { public MinAttribute(float min) { } }
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
 
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
     public sealed class ContextMenu : Attribute
@@ -30,8 +28,6 @@ namespace UnityEngine
         public RequireComponent(Type requiredComponent, Type requiredComponent2) { types = new[] { requiredComponent, requiredComponent2 }; }
         public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { types = new[] { requiredComponent, requiredComponent2, requiredComponent3 }; }
     }
-
-    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
 
     public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad, AfterAssembliesLoaded, BeforeSplashScreen, SubsystemRegistration }
 
@@ -74,7 +70,6 @@ namespace UnityEngine
         }
 
         public static T FindFirstObjectByType<T>() where T : Object => Find<T>(false).FirstOrDefault();
-        public static T FindAnyObjectByType<T>() where T : Object => Find<T>(false).FirstOrDefault();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => Find<T>(false).ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
             => Find<T>(findObjectsInactive == FindObjectsInactive.Include).ToArray();
@@ -266,9 +261,5 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(Coroutine routine) { routine?.Stop(); }
-        public void StopCoroutine(System.Collections.IEnumerator routine)
-        {
-            foreach (Coroutine co in Engine.coroutines.Where(c => c.owner == this && c.Root == routine).ToList()) co.Stop();
-        }
     }
 }

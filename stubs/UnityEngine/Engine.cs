@@ -42,6 +42,7 @@ namespace UnityEngine
             Cursor.visible = true;
             Physics.ResetState();
             InputSystem.InputSystem.ResetState();
+            EventSystems.EventSystem.ResetState();
             SceneManagement.SceneManager.ResetState();
             staticsReset = false;
         }
@@ -111,8 +112,12 @@ namespace UnityEngine
                 c.enabledNow = false;
                 if (c is MonoBehaviour) Call(c, "OnDisable");
             }
-            if (!c.gameObject.activeInHierarchy || c.destroyed)
-                foreach (Coroutine co in coroutines.Where(x => x.owner == c).ToList()) co.Stop();
+            if (!c.gameObject.activeInHierarchy || c.destroyed) StopCoroutines(c);
+        }
+
+        private static void StopCoroutines(Component c)
+        {
+            foreach (Coroutine co in coroutines.Where(x => x.owner == c).ToList()) co.Stop();
         }
 
         internal static void ActiveChanged(GameObject go, bool wasActive)
@@ -199,13 +204,10 @@ namespace UnityEngine
                 {
                     if (c.awoken && c is MonoBehaviour) Call(c, "OnDestroy");
                     c.destroyed = true;
-                    foreach (Coroutine co in coroutines.Where(x => x.owner == c).ToList()) co.Stop();
+                    StopCoroutines(c);
                 }
-                var objs = new List<GameObject>();
-                void AddGo(Transform t) { objs.Add(t.gameObject); for (int i = 0; i < t.childCount; i++) AddGo(t.GetChild(i)); }
-                AddGo(go.transform);
                 go.transform.Detach();
-                foreach (GameObject g in objs) g.destroyed = true;
+                foreach (Component c in all) c.gameObject.destroyed = true;
                 gameObjects.RemoveAll(g => g.destroyed);
                 components.RemoveAll(c => c.destroyed);
             }
@@ -215,7 +217,7 @@ namespace UnityEngine
                 if (c.enabledNow) Sleep(c);
                 if (c.awoken && c is MonoBehaviour) Call(c, "OnDestroy");
                 c.destroyed = true;
-                foreach (Coroutine co in coroutines.Where(x => x.owner == c).ToList()) co.Stop();
+                StopCoroutines(c);
                 c.gameObject.Remove(c);
                 components.Remove(c);
             }
@@ -270,11 +272,10 @@ namespace UnityEngine
                 InputSystem.InputSystem.Update();
                 RunStarts();
                 Each(Live<MonoBehaviour>(), "Update");
-                ResumeCoroutines(y => !(y is WaitForFixedUpdate) && !(y is WaitForEndOfFrame));
+                ResumeCoroutines(y => !(y is WaitForFixedUpdate));
                 Each(Live<MonoBehaviour>(), "LateUpdate");
                 GUI.labels.Clear();
                 Each(Live<MonoBehaviour>(), "OnGUI");
-                ResumeCoroutines(y => y is WaitForEndOfFrame);
                 foreach (var td in timedDestroy.Where(x => Time.time >= x.time).ToList())
                 {
                     timedDestroy.Remove(td);
@@ -296,7 +297,6 @@ namespace UnityEngine
     {
         internal readonly MonoBehaviour owner;
         private readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        internal readonly IEnumerator Root;
         internal bool done;
         private object waitingFor;
         private float waitUntil;
@@ -305,7 +305,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            Root = routine;
             stack.Push(routine);
         }
 
@@ -318,7 +317,6 @@ namespace UnityEngine
                 case WaitForSeconds w: return Time.time >= waitUntil;
                 case WaitForSecondsRealtime w: return Time.unscaledTime >= waitUntil;
                 case Coroutine c: return c.done;
-                case CustomYieldInstruction c: return !c.keepWaiting;
                 default: return true;
             }
         }
@@ -369,20 +367,7 @@ namespace UnityEngine
     public class YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction { internal readonly float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
     public sealed class WaitForFixedUpdate : YieldInstruction { }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        internal readonly float seconds;
-        public WaitForSecondsRealtime(float time) { seconds = time; }
-        public override bool keepWaiting => false;
-    }
+    public sealed class WaitForSecondsRealtime : YieldInstruction { internal readonly float seconds; public WaitForSecondsRealtime(float time) { seconds = time; } }
 
     public static class Time
     {
@@ -427,8 +412,6 @@ namespace UnityEngine
         public static void LogError(object message) => Console.WriteLine("Error: " + message);
         public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => Console.WriteLine("Exception: " + exception);
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
     }
 
     public static class Application

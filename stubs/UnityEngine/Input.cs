@@ -163,12 +163,11 @@ namespace UnityEngine.InputSystem
             Mouse.current?.Step();
         }
 
-        /// <summary>A full engine reset: fresh devices with everything up, pointer at 0,0, no event system.</summary>
+        /// <summary>A full engine reset: fresh devices with everything up, pointer at 0,0.</summary>
         internal static void ResetState()
         {
             Keyboard.current = new Keyboard();
             Mouse.current = new Mouse();
-            EventSystems.EventSystem.ResetState();
         }
     }
 }

@@ -31,7 +31,6 @@ namespace UnityEngine
         public FontStyle fontStyle;
         public TextAnchor alignment;
         public bool wordWrap;
-        public bool richText = true;
 
         public GUIStyle() { }
         public GUIStyle(GUIStyle other)
@@ -41,7 +40,6 @@ namespace UnityEngine
             fontStyle = other.fontStyle;
             alignment = other.alignment;
             wordWrap = other.wordWrap;
-            richText = other.richText;
         }
     }
 
