@@ -68,6 +68,23 @@ namespace UnityEngine
 
         public Vector3 center => m_center;
         public Vector3 extents => m_extents;
+
+        /// <summary>The world box around a local box (centre c, half extents h) carried through the matrix m.</summary>
+        internal static Bounds AroundBox(Matrix4x4 m, Vector3 c, Vector3 h)
+        {
+            Vector3 lo = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
+            Vector3 hi = -lo;
+            for (int i = 0; i < 8; i++)
+            {
+                Vector3 w = m.MultiplyPoint3x4(new Vector3(
+                    c.x + ((i & 1) == 0 ? -h.x : h.x),
+                    c.y + ((i & 2) == 0 ? -h.y : h.y),
+                    c.z + ((i & 4) == 0 ? -h.z : h.z)));
+                lo = Vector3.Min(lo, w);
+                hi = Vector3.Max(hi, w);
+            }
+            return new Bounds((lo + hi) * 0.5f, hi - lo);
+        }
         public Vector3 size => m_extents * 2f;
         public Vector3 min => m_center - m_extents;
         public Vector3 max => m_center + m_extents;

@@ -54,21 +54,7 @@ namespace UnityEngine
             get
             {
                 LocalBox(out Vector3 c, out Vector3 size);
-                Vector3 h = size * 0.5f;
-                Matrix4x4 m = transform.localToWorldMatrix;
-                Vector3 lo = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
-                Vector3 hi = -lo;
-                for (int i = 0; i < 8; i++)
-                {
-                    Vector3 corner = new Vector3(
-                        c.x + ((i & 1) == 0 ? -h.x : h.x),
-                        c.y + ((i & 2) == 0 ? -h.y : h.y),
-                        c.z + ((i & 4) == 0 ? -h.z : h.z));
-                    Vector3 w = m.MultiplyPoint3x4(corner);
-                    lo = Physics.Min(lo, w);
-                    hi = Vector3.Max(hi, w);
-                }
-                return new Bounds((lo + hi) * 0.5f, hi - lo);
+                return Bounds.AroundBox(transform.localToWorldMatrix, c, size * 0.5f);
             }
         }
 
@@ -303,9 +289,6 @@ namespace UnityEngine
 
         private static float Axis(Vector3 v, int i) => i == 0 ? v.x : i == 1 ? v.y : v.z;
 
-        internal static Vector3 Min(Vector3 a, Vector3 b) =>
-            new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
-
         private static Vector3 AxisVector(int i, float value) =>
             i == 0 ? new Vector3(value, 0f, 0f) : i == 1 ? new Vector3(0f, value, 0f) : new Vector3(0f, 0f, value);
 
@@ -415,7 +398,7 @@ namespace UnityEngine
                 Bounds b = c.bounds;
                 if (c.transform.IsChildOf(bt))
                 {
-                    lo = Min(lo, b.min);
+                    lo = Vector3.Min(lo, b.min);
                     hi = Vector3.Max(hi, b.max);
                     any = true;
                 }

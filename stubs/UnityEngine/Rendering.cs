@@ -195,19 +195,7 @@ namespace UnityEngine
                 Bounds local = new Bounds(Vector3.zero, Vector3.one);
                 Mesh mesh = LocalMesh();
                 if (mesh != null && mesh.bounds.size != Vector3.zero) local = mesh.bounds;
-
-                Matrix4x4 m = transform.localToWorldMatrix;
-                Vector3 c = local.center, e = local.extents;
-                Bounds world = new Bounds(m.MultiplyPoint3x4(c - e), Vector3.zero);
-                for (int i = 1; i < 8; i++)
-                {
-                    var corner = new Vector3(
-                        c.x + ((i & 1) != 0 ? e.x : -e.x),
-                        c.y + ((i & 2) != 0 ? e.y : -e.y),
-                        c.z + ((i & 4) != 0 ? e.z : -e.z));
-                    world.Encapsulate(m.MultiplyPoint3x4(corner));
-                }
-                return world;
+                return Bounds.AroundBox(transform.localToWorldMatrix, local.center, local.extents);
             }
         }
 
