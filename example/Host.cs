@@ -37,10 +37,7 @@ public class Host
         switch (words[0])
         {
             case "press":
-                Keys(words.Skip(1), true);
-                Frames(FrameTime);
-                Keys(words.Skip(1), false);
-                Frames(FrameTime);
+                Tap(words.Skip(1));
                 break;
             case "hold":
                 Keys(words.Skip(1).SkipLast(1), true);
@@ -55,10 +52,7 @@ public class Host
                 break;
             case "click":
                 Mouse.current.MoveTo(new Vector2(Number(words[1]), Number(words[2])));
-                Keys(new[] { "LeftButton" }, true);
-                Frames(FrameTime);
-                Keys(new[] { "LeftButton" }, false);
-                Frames(FrameTime);
+                Tap(new[] { "LeftButton" });
                 break;
             case "menu":
                 Menu(rest);
@@ -77,6 +71,15 @@ public class Host
     }
 
     private static float Number(string word) => float.Parse(word, CultureInfo.InvariantCulture);
+
+    /// <summary>The keys go down for one frame, then up for one.</summary>
+    private void Tap(IEnumerable<string> names)
+    {
+        Keys(names, true);
+        Frames(FrameTime);
+        Keys(names, false);
+        Frames(FrameTime);
+    }
 
     private static void Keys(IEnumerable<string> names, bool down)
     {

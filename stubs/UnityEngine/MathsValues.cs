@@ -2,7 +2,6 @@
 // masks, curves, gradients, random numbers), written for this project so its scripts can run without
 // Unity. Only the members the scripts use.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -32,9 +31,6 @@ namespace UnityEngine
 
         // Scales all four channels, alpha too.
         public static Color operator *(Color c, float d) => new Color(c.r * d, c.g * d, c.b * d, c.a * d);
-
-        public override string ToString() =>
-            string.Format(CultureInfo.InvariantCulture, "RGBA({0:F2}, {1:F2}, {2:F2}, {3:F2})", r, g, b, a);
     }
 
     // Screen rectangle: x, y is its corner, width and height its size.
@@ -49,9 +45,6 @@ namespace UnityEngine
         {
             this.x = x; this.y = y; this.width = width; this.height = height;
         }
-
-        public override string ToString() =>
-            string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
     }
 
     // Axis-aligned box, kept as a centre and half-size.
@@ -112,9 +105,6 @@ namespace UnityEngine
             Encapsulate(other.min);
             Encapsulate(other.max);
         }
-
-        public override string ToString() =>
-            string.Format(CultureInfo.InvariantCulture, "Center: {0}, Extents: {1}", m_center, m_extents);
     }
 
     public struct Ray
@@ -133,9 +123,6 @@ namespace UnityEngine
         public Vector3 direction => m_direction;
 
         public Vector3 GetPoint(float distance) => m_origin + m_direction * distance;
-
-        public override string ToString() =>
-            string.Format(CultureInfo.InvariantCulture, "Origin: {0}, Dir: {1}", m_origin, m_direction);
     }
 
     // The points p with Dot(normal, p) + distance == 0.
