@@ -24,13 +24,7 @@ namespace UnityEngine
             old.children.Clear();
         }
 
-        public Transform parent
-        {
-            get => parentValue;
-            set => SetParent(value, true);
-        }
-
-        public Transform root => parentValue == null ? this : parentValue.root;
+        public Transform parent => parentValue;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
 
@@ -62,12 +56,6 @@ namespace UnityEngine
         }
 
         private static float Div(float a, float b) => Mathf.Abs(b) < 1e-8f ? a : a / b;
-
-        public Transform Find(string n)
-        {
-            foreach (Transform c in children) if (c.name == n) return c;
-            return null;
-        }
 
         public bool IsChildOf(Transform other)
         {
