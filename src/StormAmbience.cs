@@ -121,7 +121,8 @@ public class StormAmbience : MonoBehaviour
         }
     }
 
-    private void Start()
+    // Запуск при каждом включении: выключение останавливает корутины, после него гроза идёт снова.
+    private void OnEnable()
     {
         if (rainSource != null)
         {
@@ -145,7 +146,8 @@ public class StormAmbience : MonoBehaviour
     private void OnDisable()
     {
         // Resetting on disable restores the original emission colour and keyword if a flash was
-        // cut off.
+        // cut off; the storm stops with it, as disabling alone does not stop coroutines.
+        StopAllCoroutines();
         SetFlash(0f);
     }
 

@@ -98,8 +98,17 @@ public class CarryClimbTests
         play.Do(ToBox);
         play.Do("press E");
 
-        // An upright board in the gap between the player and the spot: the spot is free, the way is not.
+        // A rug 5 cm high under the spot's far edge, within supportTolerance: the spot is free.
         Vector3 me = Play.PlayerPosition;
+        var rug = new GameObject("Коврик").AddComponent<BoxCollider>();
+        rug.transform.position = me + new Vector3(1.05f, 0.025f, 0f);
+        rug.size = new Vector3(0.5f, 0.05f, 1f);
+        play.Do("press G");
+        Assert.Contains("G — Подтвердить", play.Screen());
+        Object.Destroy(rug.gameObject);
+        play.Do("press Q");
+
+        // An upright board in the gap between the player and the spot: the spot is free, the way is not.
         var board = new GameObject("Доска").AddComponent<BoxCollider>();
         board.transform.position = me + new Vector3(0.36f, 0.5f, 0f);
         board.size = new Vector3(0.1f, 1f, 1f);

@@ -261,5 +261,7 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(Coroutine routine) { routine?.Stop(); }
+
+        public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 }

@@ -115,7 +115,7 @@ namespace UnityEngine
             if (!c.gameObject.activeInHierarchy || c.destroyed) StopCoroutines(c);
         }
 
-        private static void StopCoroutines(Component c)
+        internal static void StopCoroutines(Component c)
         {
             foreach (Coroutine co in coroutines.Where(x => x.owner == c).ToList()) co.Stop();
         }
