@@ -242,11 +242,11 @@ public class CarryController : MonoBehaviour
 
         // место занято? (контур чуть меньше, чтобы стоять вплотную можно было; низ поднят на
         // supportTolerance, чтобы пол, неровный или наклонный в пределах допуска, не считался помехой)
+        float lift = supportTolerance * 0.5f;
         Vector3 localUp = Quaternion.Inverse(ori) * Vector3.up;
-        Vector3 lift = new Vector3(Mathf.Abs(localUp.x), Mathf.Abs(localUp.y), Mathf.Abs(localUp.z)) * (supportTolerance * 0.5f);
-        Vector3 shrink = half - Vector3.one * 0.03f - lift;
+        Vector3 shrink = half - Vector3.one * 0.03f - new Vector3(Mathf.Abs(localUp.x), Mathf.Abs(localUp.y), Mathf.Abs(localUp.z)) * lift;
         shrink = Vector3.Max(shrink, Vector3.one * 0.01f);
-        int count = Physics.OverlapBoxNonAlloc(center + Vector3.up * (supportTolerance * 0.5f), shrink, overlapBuffer, ori, placeMask, QueryTriggerInteraction.Ignore);
+        int count = Physics.OverlapBoxNonAlloc(center + Vector3.up * lift, shrink, overlapBuffer, ori, placeMask, QueryTriggerInteraction.Ignore);
         if (count > 0)
         {
             placeReason = "место занято";
