@@ -401,17 +401,17 @@ public class ClimbController : MonoBehaviour
         float radius = playerCollider.radius * Mathf.Max(scale.x, scale.z);
         float height = Mathf.Max(playerCollider.height * scale.y, radius * 2f);
 
-        Vector3 top = landing + Vector3.up * (radius + 0.05f);
+        Vector3 bottom = landing + Vector3.up * (radius + 0.05f);
         // The capsule is lifted 0.05 m so the surface under the landing point is not counted, and
         // the other colliders of the same object are still counted as blocking.
-        Vector3 bottom = landing + Vector3.up * (height - radius);
-        if (bottom.y < top.y)
+        Vector3 top = landing + Vector3.up * (height - radius);
+        if (top.y < bottom.y)
         {
-            bottom = top;
+            top = bottom;
         }
 
         // A radius of 0.95 leaves room for grazing nearby walls.
-        int count = Physics.OverlapCapsuleNonAlloc(top, bottom, radius * 0.95f,
+        int count = Physics.OverlapCapsuleNonAlloc(bottom, top, radius * 0.95f,
             spaceBuffer, ~0, QueryTriggerInteraction.Ignore);
         for (int i = 0; i < count; i++)
         {
