@@ -163,9 +163,7 @@ public class CarryableItem : MonoBehaviour, IInteractable
         // Passing true also collects inactive children, so parts that are hidden now still appear
         // in the preview.
         MeshRenderer[] meshRenderers = GetComponentsInChildren<MeshRenderer>(true);
-        int i;
-        i = 0;
-        while (i < meshRenderers.Length)
+        for (int i = 0; i < meshRenderers.Length; i++)
         {
             MeshRenderer mr = meshRenderers[i];
             MeshFilter mf = mr.GetComponent<MeshFilter>();
@@ -178,12 +176,10 @@ public class CarryableItem : MonoBehaviour, IInteractable
                     materialCount = Mathf.Max(1, mr.sharedMaterials.Length)
                 });
             }
-            i++;
         }
 
         SkinnedMeshRenderer[] skinned = GetComponentsInChildren<SkinnedMeshRenderer>(true);
-        i = 0;
-        while (i < skinned.Length)
+        for (int i = 0; i < skinned.Length; i++)
         {
             SkinnedMeshRenderer sr = skinned[i];
             if (sr.sharedMesh != null)
@@ -200,7 +196,6 @@ public class CarryableItem : MonoBehaviour, IInteractable
                     materialCount = Mathf.Max(1, sr.sharedMaterials.Length)
                 });
             }
-            i++;
         }
     }
 
