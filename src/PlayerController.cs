@@ -145,10 +145,9 @@ public class PlayerController : MonoBehaviour
 
         // Takeoff speed from v² = 2gh, so jumpHeight 1.3 m with gravity −9.81 × 2.2 gives about
         // 7.5 m/s. Max guards against a negative product when gravity points up.
-        float jumpV = JumpVelocity;
         GUI.Label(new Rect(10f, 10f, 600f, 140f),
             $"Grounded: {grounded}\nVerticalVel: {verticalVel:F2}\nCoyote: {coyoteTimer:F2}   JumpBuffer: {jumpBufferTimer:F2}\n" +
-            $"JumpVelocity: {jumpV:F2}   Space held: {GameInput.JumpHeld}");
+            $"JumpVelocity: {JumpVelocity:F2}   Space held: {GameInput.JumpHeld}");
     }
 
     void OnDrawGizmosSelected()
