@@ -161,10 +161,9 @@ public class LockedDoor : MonoBehaviour, IInteractable
                 Debug.Log("Дверь заперта. Нужен ключ: " + requiredKey, this);
 
             // Объяснить игроку, почему дверь не открывается
-            InteractionController interactionController;
             // The message is only shown when the inventory object also has an
             // InteractionController.
-            if (inventory != null && inventory.TryGetComponent<InteractionController>(out interactionController))
+            if (inventory != null && inventory.TryGetComponent(out InteractionController interactionController))
                 interactionController.ShowMessage(lockedMessage);
 
             // Звук даём не чаще, чем раз в 0.5 сек
