@@ -363,7 +363,7 @@ public class MainMenuUI : MonoBehaviour
         // The button moves down only when a title is shown; otherwise it sits in the exact center.
         rect.anchoredPosition = new Vector2(0f, string.IsNullOrEmpty(gameTitle) ? 0f : -40f);
 
-         Image image = rect.gameObject.AddComponent<Image>();
+        Image image = rect.gameObject.AddComponent<Image>();
         image.color = Color.white; // Белый фон
         // Итоговый цвет задаёт ColorBlock кнопки ниже
 

@@ -102,8 +102,8 @@ public class RoomTransition : MonoBehaviour
 
         if (roomManager != null && roomManager.Player != null)
         {
-            playerInventory  = roomManager.Player.GetComponent<PlayerInventory>();
-            playerMessages     = roomManager.Player.GetComponent<InteractionController>();
+            playerInventory = roomManager.Player.GetComponent<PlayerInventory>();
+            playerMessages = roomManager.Player.GetComponent<InteractionController>();
         }
 
         if (playerInventory == null)
