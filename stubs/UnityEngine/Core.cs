@@ -64,10 +64,6 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
 
         public static void Destroy(Object obj) { if (Alive(obj)) Engine.pendingDestroy.Add(obj); }
-        public static void Destroy(Object obj, float t)
-        {
-            if (t <= 0f) Destroy(obj); else if (Alive(obj)) Engine.timedDestroy.Add((obj, Time.time + t));
-        }
 
         public static T FindFirstObjectByType<T>() where T : Object => Find<T>(false).FirstOrDefault();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => Find<T>(false).ToArray();
@@ -114,7 +110,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public bool activeSelf => activeSelfValue;
         public bool activeInHierarchy => !destroyed && activeSelfValue && (transformValue.parent == null || transformValue.parent.gameObject.activeInHierarchy);
-        public bool CompareTag(string t) => tag == t;
 
         private void Attach(Component c)
         {

@@ -15,7 +15,6 @@ namespace UnityEngine
         internal static readonly List<GameObject> gameObjects = new List<GameObject>();
         internal static readonly List<Component> components = new List<Component>();
         internal static readonly List<Object> pendingDestroy = new List<Object>();
-        internal static readonly List<(Object obj, float time)> timedDestroy = new List<(Object, float)>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static bool building;
         internal static bool inFrame;
@@ -32,7 +31,6 @@ namespace UnityEngine
             gameObjects.Clear();
             components.Clear();
             pendingDestroy.Clear();
-            timedDestroy.Clear();
             coroutines.Clear();
             Time.Reset();
             Shader.ResetState();
@@ -190,7 +188,6 @@ namespace UnityEngine
         {
             foreach (GameObject go in gameObjects.Where(g => g.transform.parent == null && !g.destroyed).ToList()) DestroyNow(go);
             pendingDestroy.Clear();
-            timedDestroy.Clear();
         }
 
         private static void DestroyNow(Object obj)
@@ -276,11 +273,6 @@ namespace UnityEngine
                 Each(Live<MonoBehaviour>(), "LateUpdate");
                 GUI.labels.Clear();
                 Each(Live<MonoBehaviour>(), "OnGUI");
-                foreach (var td in timedDestroy.Where(x => Time.time >= x.time).ToList())
-                {
-                    timedDestroy.Remove(td);
-                    pendingDestroy.Add(td.obj);
-                }
                 while (pendingDestroy.Count > 0)
                 {
                     Object obj = pendingDestroy[0];

@@ -106,10 +106,7 @@ namespace UnityEngine
             floats[id] = value + (change + temp) * exp;
         }
 
-        public float GetFloat(int id) => floats.TryGetValue(id, out float v) ? v : 0f;
-
         public void SetBool(int id, bool value) { if (Is(id, AnimatorControllerParameterType.Bool)) bools[id] = value; }
-        public bool GetBool(int id) => bools.TryGetValue(id, out bool v) && v;
 
         /// <summary>A trigger stays set until ResetTrigger: there is no state machine to consume it.</summary>
         public void SetTrigger(int id) { if (Is(id, AnimatorControllerParameterType.Trigger)) bools[id] = true; }

@@ -34,11 +34,6 @@ namespace UnityEngine.Rendering
         }
     }
 
-    public class BoolParameter : VolumeParameter<bool>
-    {
-        public BoolParameter(bool value, bool overrideState = false) : base(value, overrideState) { }
-    }
-
     public class FloatParameter : VolumeParameter<float>
     {
         public FloatParameter(float value, bool overrideState = false) : base(value, overrideState) { }
