@@ -191,57 +191,39 @@ namespace UnityEngine
 
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results,
             int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            int count = 0;
-            foreach (Collider c in Candidates(layerMask, queryTriggerInteraction))
-            {
-                if (count >= results.Length) break;
-                if (SqrDistanceToBox(position, c.bounds) <= radius * radius)
-                    results[count++] = c;
-            }
-            return count;
-        }
+            => Overlapping(results, layerMask, queryTriggerInteraction, b => SqrDistanceToBox(position, b) <= radius * radius);
 
         /// <summary>The segment point0-point1 grown by the radius against each collider's bounds.</summary>
         public static int OverlapCapsuleNonAlloc(Vector3 point0, Vector3 point1, float radius, Collider[] results,
             int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            int count = 0;
-            foreach (Collider c in Candidates(layerMask, queryTriggerInteraction))
-            {
-                if (count >= results.Length) break;
-                if (SegmentBoxSqrDistance(point0, point1, c.bounds) <= radius * radius)
-                    results[count++] = c;
-            }
-            return count;
-        }
+            => Overlapping(results, layerMask, queryTriggerInteraction, b => SegmentBoxSqrDistance(point0, point1, b) <= radius * radius);
 
         /// <summary>The query box counts as its world bounds (the AABB of the turned box).</summary>
         public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation,
             int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            Vector3 ax = orientation * new Vector3(halfExtents.x, 0f, 0f);
-            Vector3 ay = orientation * new Vector3(0f, halfExtents.y, 0f);
-            Vector3 az = orientation * new Vector3(0f, 0f, halfExtents.z);
-            Vector3 e = new Vector3(
-                Math.Abs(ax.x) + Math.Abs(ay.x) + Math.Abs(az.x),
-                Math.Abs(ax.y) + Math.Abs(ay.y) + Math.Abs(az.y),
-                Math.Abs(ax.z) + Math.Abs(ay.z) + Math.Abs(az.z));
-            Vector3 lo = center - e, hi = center + e;
-
-            int count = 0;
-            foreach (Collider c in Candidates(layerMask, queryTriggerInteraction))
+            Bounds query = Bounds.AroundBox(Matrix4x4.TRS(center, orientation, Vector3.one), Vector3.zero, halfExtents);
+            Vector3 lo = query.min, hi = query.max;
+            return Overlapping(results, layerMask, queryTriggerInteraction, b =>
             {
-                if (count >= results.Length) break;
-                Bounds b = c.bounds;
                 Vector3 bl = b.min, bh = b.max;
-                if (bl.x <= hi.x && bh.x >= lo.x && bl.y <= hi.y && bh.y >= lo.y && bl.z <= hi.z && bh.z >= lo.z)
-                    results[count++] = c;
-            }
-            return count;
+                return bl.x <= hi.x && bh.x >= lo.x && bl.y <= hi.y && bh.y >= lo.y && bl.z <= hi.z && bh.z >= lo.z;
+            });
         }
 
         private const int AllLayers = ~0;
+
+        /// <summary>The candidates whose bounds the query shape touches, as many as results holds.</summary>
+        private static int Overlapping(Collider[] results, int layerMask, QueryTriggerInteraction q, Func<Bounds, bool> touches)
+        {
+            int count = 0;
+            foreach (Collider c in Candidates(layerMask, q))
+            {
+                if (count >= results.Length) break;
+                if (touches(c.bounds)) results[count++] = c;
+            }
+            return count;
+        }
 
         /// <summary>Enabled colliders on active objects, in creation order, passing the layer mask and the trigger rule.</summary>
         private static List<Collider> Candidates(int layerMask, QueryTriggerInteraction q)
