@@ -94,16 +94,9 @@ namespace UnityEngine
                 SetFloat(id, value);
                 return;
             }
-            float current = floats[id];
             dampVelocity.TryGetValue(id, out float velocity);
-            // Critically damped spring toward the target for one step of deltaTime.
-            float omega = 2f / dampTime;
-            float x = omega * deltaTime;
-            float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
-            float change = current - value;
-            float temp = (velocity + omega * change) * deltaTime;
-            dampVelocity[id] = (velocity - omega * temp) * exp;
-            floats[id] = value + (change + temp) * exp;
+            floats[id] = Mathf.SmoothDamp(floats[id], value, ref velocity, dampTime, float.PositiveInfinity, deltaTime);
+            dampVelocity[id] = velocity;
         }
 
         public void SetBool(int id, bool value) { if (Is(id, AnimatorControllerParameterType.Bool)) bools[id] = value; }
