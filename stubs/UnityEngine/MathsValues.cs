@@ -228,9 +228,6 @@ namespace UnityEngine
         GradientColorKey[] m_colorKeys = new GradientColorKey[0];
         GradientAlphaKey[] m_alphaKeys = new GradientAlphaKey[0];
 
-        public GradientColorKey[] colorKeys => (GradientColorKey[])m_colorKeys.Clone();
-        public GradientAlphaKey[] alphaKeys => (GradientAlphaKey[])m_alphaKeys.Clone();
-
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {
             m_colorKeys = colorKeys == null ? new GradientColorKey[0] : (GradientColorKey[])colorKeys.Clone();
